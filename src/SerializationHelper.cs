@@ -84,7 +84,7 @@ namespace vApus.Monitor.Sources.Util {
             using (var stream = new MemoryStream(1) /*very small start size*/) {
                 var bf = new BinaryFormatter();
                 bf.Serialize(stream, obj);
-                arr = stream.GetBuffer();
+                arr = stream.ToArray();
                 bf = null;
             }
             return arr;
@@ -100,7 +100,7 @@ namespace vApus.Monitor.Sources.Util {
                 using (DeflateStream defStream = new DeflateStream(stream, CompressionLevel.Optimal)) {
                     bf.Serialize(defStream, obj);
                 }
-                arr = stream.GetBuffer();
+                arr = stream.ToArray();
                 bf = null;
             }
             return arr;
@@ -116,7 +116,7 @@ namespace vApus.Monitor.Sources.Util {
                 using (GZipStream defStream = new GZipStream(stream, CompressionLevel.Optimal)) {
                     bf.Serialize(defStream, obj);
                 }
-                arr = stream.GetBuffer();
+                arr = stream.ToArray();
                 bf = null;
             }
             return arr;
@@ -180,9 +180,12 @@ namespace vApus.Monitor.Sources.Util {
             byte[] arr = new byte[size];
 
             IntPtr ptr = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(str, ptr, true);
-            Marshal.Copy(ptr, arr, 0, size);
-            Marshal.FreeHGlobal(ptr);
+            try {
+                Marshal.StructureToPtr(str, ptr, false);
+                Marshal.Copy(ptr, arr, 0, size);
+            } finally {
+                Marshal.FreeHGlobal(ptr);
+            }
             return arr;
         }
 
@@ -193,11 +196,13 @@ namespace vApus.Monitor.Sources.Util {
             T str = new T();
             int size = Marshal.SizeOf(str);
             IntPtr ptr = Marshal.AllocHGlobal(size);
+            try {
+                Marshal.Copy(arr, 0, ptr, size);
 
-            Marshal.Copy(arr, 0, ptr, size);
-
-            str = (T)Marshal.PtrToStructure(ptr, str.GetType());
-            Marshal.FreeHGlobal(ptr);
+                str = (T)Marshal.PtrToStructure(ptr, str.GetType());
+            } finally {
+                Marshal.FreeHGlobal(ptr);
+            }
             return str;
         }
         #endregion

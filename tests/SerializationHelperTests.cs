@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Xunit;
 using static vApus.Monitor.Sources.Util.SerializationHelper;
@@ -16,6 +18,12 @@ public class SerializationHelperTests {
     public struct Sample {
         public int Id;
         public double Value;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct Named {
+        public string Name;
+        public int Id;
     }
 
     static readonly Dictionary<TextEncoding, Encoding> Expected = new Dictionary<TextEncoding, Encoding> {
@@ -57,7 +65,11 @@ public class SerializationHelperTests {
     [Fact]
     public void SerializeRoundTrips() {
         Graph graph = MakeGraph();
-        AssertSame(graph, Deserialize<Graph>(Serialize(graph)));
+        byte[] arr = Serialize(graph);
+        var stream = new MemoryStream();
+        new BinaryFormatter().Serialize(stream, graph);
+        Assert.Equal(stream.ToArray(), arr);
+        AssertSame(graph, Deserialize<Graph>(arr));
     }
 
     [Fact]
@@ -65,6 +77,7 @@ public class SerializationHelperTests {
         Graph graph = MakeGraph();
         byte[] arr = SerializeDeflate(graph);
         Assert.True(arr.Length < Serialize(graph).Length);
+        Assert.Equal(SerializeGZip(graph)[10..^8], arr);
         AssertSame(graph, DeserializeDeflate<Graph>(arr));
     }
 
@@ -74,6 +87,7 @@ public class SerializationHelperTests {
         byte[] arr = SerializeGZip(graph);
         Assert.True(arr.Length < Serialize(graph).Length);
         Assert.Equal(new byte[] { 0x1f, 0x8b }, arr[..2]);
+        Assert.Equal(Serialize(graph).Length, BitConverter.ToInt32(arr, arr.Length - 4));
         AssertSame(graph, DeserializeGzip(arr));
     }
 
@@ -83,5 +97,7 @@ public class SerializationHelperTests {
         byte[] arr = MarshalStructToBytes(sample);
         Assert.Equal(Marshal.SizeOf<Sample>(), arr.Length);
         Assert.Equal(sample, MarshalBytesToStruct<Sample>(arr));
+        var named = new Named { Name = "name", Id = 7 };
+        Assert.Equal(named, MarshalBytesToStruct<Named>(MarshalStructToBytes(named)));
     }
 }
