@@ -113,8 +113,8 @@ namespace vApus.Monitor.Sources.Util {
             byte[] arr = null;
             using (var stream = new MemoryStream(1) /*very small start size*/) {
                 var bf = new BinaryFormatter();
-                using (GZipStream defStream = new GZipStream(stream, CompressionLevel.Optimal)) {
-                    bf.Serialize(defStream, obj);
+                using (GZipStream gzipStream = new GZipStream(stream, CompressionLevel.Optimal)) {
+                    bf.Serialize(gzipStream, obj);
                 }
                 arr = stream.ToArray();
                 bf = null;
@@ -159,8 +159,8 @@ namespace vApus.Monitor.Sources.Util {
             object obj = null;
             using (var stream = new MemoryStream(arr)) {
                 var bf = new BinaryFormatter();
-                using (GZipStream defStream = new GZipStream(stream, CompressionMode.Decompress)) {
-                    obj = bf.Deserialize(defStream);
+                using (GZipStream gzipStream = new GZipStream(stream, CompressionMode.Decompress)) {
+                    obj = bf.Deserialize(gzipStream);
                 }
                 bf = null;
             }
